@@ -1,0 +1,14 @@
+namespace pbxReporter.Models
+{
+    public enum TypeEnum
+    {
+        Datefilter,
+        Numericfilter,
+        Stringfilter
+    }
+    public enum Operator
+    {
+        And,
+        Or
+    }
+}
