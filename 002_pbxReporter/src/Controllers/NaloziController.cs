@@ -13,6 +13,7 @@ using Microsoft.Extensions.FileProviders;
 using pbxReporter.Data.CcExchange;
 using pbxReporter.Engines;
 using pbxReporter.Models;
+using Nalozi = pbxReporter.Engines.Nalozi;
 
 namespace pbxReporter.Controllers
 {

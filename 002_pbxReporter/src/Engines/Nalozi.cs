@@ -10,7 +10,7 @@ using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
-using MySql.Data.MySqlClient;
+using MySqlConnector;
 using pbxReporter.Data.CcExchange;
 using pbxReporter.Models;
 
@@ -115,7 +115,7 @@ namespace pbxReporter.Engines
                             left outer join celije cpk on redovi.id = cpk.redId and cpk.colona = @pkKol
                             where nalozi.id = @nalogId and cwn.colona in (" + string.Join(",", kolone.Select((k, i) => "@kol" + i)) + " )and cwn.status = 'BADNUM'";
 
-            o = ccExchange.NeispravniBrojevi.AsNoTracking().FromSql(query, paramanters.ToArray()).ToList();
+            o = ccExchange.NeispravniBrojevi.FromSqlRaw(query, paramanters.ToArray()).AsNoTracking().ToList();
 
             return o;
         }
@@ -302,11 +302,11 @@ namespace pbxReporter.Engines
                         // group column, throws.
                         for (int i = 0; i < ((maxCol - 1 - groupByCol.Count) / (othersCol.Count - groupByCol.Count)); i++)
                         {
-                            foreach (var otherCol in othersCol.Where(x => !groupByCol.Contains(x)))
+                            foreach (var otherCol in othersCol.Where(x => !groupByCol.Contains(x)).OrderBy(x => x))
                             {
                                 // Header names come from the first stored row of the order, which
-                                // is usually the sheet's own header row. Repeated blocks get a
-                                // suffix, as in "Name 1".
+                                // is usually the sheet's own header row, in the column order of
+                                // the blocks above. Repeated blocks get a suffix, as in "Name 1".
                                 var hh = f.Celije.Where(x => x.Colona == otherCol).Select(x => x.Vrijednost).FirstOrDefault() + (i == 0 ? "" : " " + i);
                                 header.Add(hh);
                             }
@@ -393,8 +393,8 @@ namespace pbxReporter.Engines
 
         /// <summary>
         /// Saves a parameter set and its items in one SaveChanges. ParametarId is read before the
-        /// insert and may still be 0 at that point, so the link relies on the key EF Core assigns
-        /// when it saves.
+        /// insert and is still 0 at that point, so the items are linked through Parametar and get
+        /// the key EF Core assigns when it saves.
         /// </summary>
         public PocoMsg UpisiParametar(ParamDoc paramDoc, string userId, string commandTip)
         {
@@ -447,7 +447,7 @@ namespace pbxReporter.Engines
             }
 
             i = 0;
-            foreach (var col in paramDoc.groupByColumns.Split(','))
+            foreach (var col in (paramDoc.groupByColumns ?? string.Empty).Split(',', StringSplitOptions.RemoveEmptyEntries))
             {
                 ParametriStavke stavka = new ParametriStavke()
                 {
@@ -495,6 +495,7 @@ namespace pbxReporter.Engines
             };
             parametriStavkes.Add(stavkaToScip);
 
+            parametriStavkes.ForEach(x => x.Parametar = noviParametar);
             ccExchange.ParametriStavke.AddRange(parametriStavkes);
             ccExchange.SaveChanges();
 
@@ -567,16 +568,16 @@ namespace pbxReporter.Engines
             // The session checks and autocommit are relaxed only for the bulk import and then set
             // back. Autocommit is restored even when obradiDatoteku reports failure, because that
             // method catches its own exceptions.
-            ccExchange.Database.ExecuteSqlCommand("SET unique_checks = 0;");
-            ccExchange.Database.ExecuteSqlCommand("SET foreign_key_checks=0;");
-            ccExchange.Database.ExecuteSqlCommand("SET autocommit=0;");
+            ccExchange.Database.ExecuteSqlRaw("SET unique_checks = 0;");
+            ccExchange.Database.ExecuteSqlRaw("SET foreign_key_checks=0;");
+            ccExchange.Database.ExecuteSqlRaw("SET autocommit=0;");
 
             ccExchange.SaveChanges();
             var ff = obradiDatoteku(folder, newFIleName, nalog.Id);
 
-            ccExchange.Database.ExecuteSqlCommand("SET unique_checks = 1;");
-            ccExchange.Database.ExecuteSqlCommand("SET foreign_key_checks=1;");
-            ccExchange.Database.ExecuteSqlCommand("SET autocommit=1;");
+            ccExchange.Database.ExecuteSqlRaw("SET unique_checks = 1;");
+            ccExchange.Database.ExecuteSqlRaw("SET foreign_key_checks=1;");
+            ccExchange.Database.ExecuteSqlRaw("SET autocommit=1;");
 
 
             // obradiDatoteku leaves change detection off. It must be back on before nalog is
@@ -917,8 +918,7 @@ namespace pbxReporter.Engines
                     decimal number;
 
                     // If the parse fails, the raw text is returned. The ".00" that a successful
-                    // parse adds is what parseThelephoneNumber has to strip: only '.' and '0' are
-                    // lost, since non-digits are discarded there.
+                    // parse adds is stripped again by parseThelephoneNumber for phone columns.
                     if (decimal.TryParse(cc.CellValue.InnerText, System.Globalization.NumberStyles.Any, new System.Globalization.NumberFormatInfo() { NumberDecimalSeparator = "." }, out number))
                     {
                         return number.ToString("0.00").Replace(",", ".");
@@ -1011,10 +1011,13 @@ namespace pbxReporter.Engines
             }
 
             string broj = string.Empty;
+            // A numeric cell comes as "61234567.00" (see dajMicellText): the ".00" goes before the
+            // digits are taken, so that the prefixes below can restore the lost leading 0.
+            string cifre = Regex.Replace(phone, @"^(\d+)\.00$", "$1");
 
-            for (int i = 0; i < phone.Length; i++)
+            for (int i = 0; i < cifre.Length; i++)
             {
-                char c = phone[i];
+                char c = cifre[i];
                 if (c == '+') broj = "00";
                 // Every character that is not a digit is skipped, so spaces, dashes, slashes and
                 // brackets fall away. After that, the same "0" and "00" prefix attempts are
