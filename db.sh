@@ -3,7 +3,7 @@
 # job folder of appsettings.json, and loads the schema. Safe to run twice.
 set -euo pipefail
 cd "$(dirname "$0")"
-if ! command -v mariadbd >/dev/null; then
+if ! dpkg -s mariadb-server >/dev/null 2>&1; then
   apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mariadb-server >/dev/null
 fi
 mariadb-admin ping >/dev/null 2>&1 || service mariadb start >/dev/null
