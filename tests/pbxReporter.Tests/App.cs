@@ -64,7 +64,7 @@ namespace pbxReporter.Tests
             return int.Parse(r.Headers.Location.ToString().Split("id=")[1]);
         }
 
-        /// <summary>A workbook of one sheet: strings go to the shared-string table, DateTime to a date style, the rest as numbers.</summary>
+        /// <summary>A workbook of one sheet: strings go to the shared-string table, InlineString stays in its cell, DateTime to a date style, the rest as numbers.</summary>
         public static byte[] Xlsx(string sheet, object[][] rows)
         {
             var stream = new MemoryStream();
@@ -88,6 +88,10 @@ namespace pbxReporter.Tests
                                 strings.SharedStringTable.AppendChild(new SharedStringItem(new Text(s)));
                                 cell.DataType = CellValues.SharedString;
                                 cell.CellValue = new CellValue((strings.SharedStringTable.Count() - 1).ToString());
+                                break;
+                            case InlineString s:
+                                cell.DataType = CellValues.InlineString;
+                                cell.InlineString = s;
                                 break;
                             case DateTime d:
                                 cell.StyleIndex = 9;

@@ -26,6 +26,8 @@ namespace pbxReporter.Tests
             int id = await Import();
 
             Assert.Equal("\n" + OkRows, await app.Http.GetStringAsync($"/Nalozi/CSVData?id={id}"));
+            int lowerCase = await app.Import(await app.NewParams("c,d", "b,e"), App.Xlsx("Kontakti", App.Kontakti));
+            Assert.Equal("\n" + OkRows, await app.Http.GetStringAsync($"/Nalozi/CSVData?id={lowerCase}"));
             await app.Http.GetAsync($"/Nalozi/NeispravniBrojevi?id={id}");
             await app.Http.GetAsync($"/Nalozi/NeispravniRedovi?id={id}");
 
@@ -53,6 +55,12 @@ namespace pbxReporter.Tests
                 "\"061234567\",\"Mostar\",\"K2\",\"Bojan\"\n" +
                 "\"0038761234567-062234567\",\"Tuzla\",\"K4\",\"Dino\"\n",
                 await app.Http.GetStringAsync($"/Nalozi/CSVData?id={id}"));
+
+            id = await app.Import(await app.NewParams("C,D", "B", "E", 0, true), App.Xlsx("Kontakti", App.Kontakti));
+            Assert.StartsWith("\"TelNumber\",\"Grad\",\"Id\",\"Ime\",\"Id 1\",\"Ime 1\",\"Id 2\",\"Ime 2\"\n", await app.Http.GetStringAsync($"/Nalozi/CSVData?id={id}"));
+
+            id = await app.Import(await app.NewParams("C,D", "E", "E,A", 0, true), App.Xlsx("Kontakti", App.Kontakti));
+            Assert.StartsWith("\"TelNumber\",\"Grad\",\"Id\"\n\"0038761234567-033123456\",\"Sarajevo\",\"K1\"\n", await app.Http.GetStringAsync($"/Nalozi/CSVData?id={id}"));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System.Text.Json;
+using DocumentFormat.OpenXml.Spreadsheet;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -18,9 +19,10 @@ namespace pbxReporter.Tests
         [Fact]
         public async Task An_upload_converts_its_rows_normalises_the_numbers_and_is_listed()
         {
-            int paramId = await app.NewParams("C,D", "B,E,F,G");
+            int paramId = await app.NewParams("c,d", "b,E,F,G");
             var rows = App.Kontakti.Select(r => r).ToArray();
             rows[1] = rows[1].Concat(new object[] { new DateTime(2023, 3, 15), 12.5 }).ToArray();
+            rows[7] = new object[] { "K6", "Faris", new InlineString(new Text("062 111 222")), "nema", "Sarajevo" };
 
             int id = await app.Import(paramId, App.Xlsx("Kontakti", rows));
 
@@ -35,6 +37,7 @@ namespace pbxReporter.Tests
             Assert.Equal("0038761234567 OK", cells["C5"]);
             Assert.Equal("062234567 OK", cells["D5"]);
             Assert.Equal("abc BADNUM", cells["C6"]);
+            Assert.Equal("062111222 OK", cells["C8"]);
             Assert.Equal("nema BADNUM", cells["D8"]);
             Assert.Equal("15.03.2023 OK", cells["F2"]);
             Assert.Equal("12.50 OK", cells["G2"]);

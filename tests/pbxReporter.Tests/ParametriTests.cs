@@ -1,4 +1,5 @@
 using System.Net;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace pbxReporter.Tests
@@ -50,12 +51,19 @@ namespace pbxReporter.Tests
         {
             int id = await app.NewParams("C", "B");
             string option = $"<option value=\"{id}\">";
+            string token = Regex.Match(await app.Http.GetStringAsync("/Nalozi/ListaParametara"), "__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
 
-            Assert.Equal(HttpStatusCode.Redirect, (await app.Http.GetAsync($"/Nalozi/ParamUpdateFromList?id={id}&akcija=deaktiviraj")).StatusCode);
+            Assert.Equal(HttpStatusCode.MethodNotAllowed, (await app.Http.GetAsync($"/Nalozi/ParamUpdateFromList?id={id}&akcija=deaktiviraj")).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, (await app.Post($"/Nalozi/ParamUpdateFromList?id={id}&akcija=deaktiviraj")).StatusCode);
+            Assert.Contains(option, await app.Http.GetStringAsync("/Nalozi/NoviNalog"));
+
+            Assert.Equal(HttpStatusCode.Redirect, (await app.Post($"/Nalozi/ParamUpdateFromList?id={id}&akcija=deaktiviraj", ("__RequestVerificationToken", token))).StatusCode);
             Assert.DoesNotContain(option, await app.Http.GetStringAsync("/Nalozi/NoviNalog"));
 
-            await app.Http.GetAsync($"/Nalozi/ParamUpdateFromList?id={id}&akcija=aktivraj");
+            await app.Post($"/Nalozi/ParamUpdateFromList?id={id}&akcija=aktivraj", ("__RequestVerificationToken", token));
             Assert.Contains(option, await app.Http.GetStringAsync("/Nalozi/NoviNalog"));
+
+            Assert.Equal(HttpStatusCode.NotFound, (await app.Post("/Nalozi/ParamUpdateFromList?id=0&akcija=aktivraj", ("__RequestVerificationToken", token))).StatusCode);
         }
     }
 }

@@ -16,17 +16,23 @@ namespace pbxReporter.Tests
         {
             var header = new object[] { "id", "Status", "FailureCode", "FailureCause", "Napomena", "IS_ERROR", "KLINET_FIX", "KLINET_MOB", "ZIRATN_FIX", "ZIRANT_MOBILE", "SUDUZNIK_FIX", "SUDUZNIK_MOB", "IS_DEFAULT" };
             var row = new object[] { 7, "FAILED", 17, "Zauzeto", "napomena", 1, "033111222", "061111222", "033", "061", "034", "062", 0 };
-            File.WriteAllBytes("baza.xlsx", App.Xlsx("db", new[] { header, row }));
+            var withoutNapomena = new object[] { 8, "OK", 0, "", null, 0, "", "", "", "", "", "063", 1 };
+            File.WriteAllBytes("baza.xlsx", App.Xlsx("db", new[] { header, row, withoutNapomena }));
 
-            var rows = JsonDocument.Parse(await app.Http.GetStringAsync("/Nalozi/TestXLSX")).RootElement;
+            var rows = JsonDocument.Parse(await app.Http.GetStringAsync("/Nalozi/TestXLSX")).RootElement.EnumerateArray().ToList();
 
-            var first = Assert.Single(rows.EnumerateArray());
+            Assert.Equal(2, rows.Count);
+            var first = rows[0];
             Assert.Equal(7, first.GetProperty("id").GetInt32());
             Assert.Equal("FAILED", first.GetProperty("status").GetString());
             Assert.Equal(17, first.GetProperty("failureCode").GetInt32());
             Assert.True(first.GetProperty("iS_ERROR").GetBoolean());
             Assert.Equal("062", first.GetProperty("suduzniK_MOB").GetString());
             Assert.False(first.GetProperty("iS_DEFAULT").GetBoolean());
+            Assert.Equal("", rows[1].GetProperty("napomena").GetString());
+            Assert.False(rows[1].GetProperty("iS_ERROR").GetBoolean());
+            Assert.Equal("063", rows[1].GetProperty("suduzniK_MOB").GetString());
+            Assert.True(rows[1].GetProperty("iS_DEFAULT").GetBoolean());
         }
 
         [Fact]
@@ -40,6 +46,11 @@ namespace pbxReporter.Tests
 
             Assert.Equal(2, answer.GetProperty("count").GetInt32());
             Assert.Equal(5, answer.GetProperty("size").GetInt64());
+            Assert.False(answer.TryGetProperty("env", out _));
+            Assert.Equal(new byte[] { 4, 5 }, File.ReadAllBytes(Path.Combine("wwwroot", name + ".b")));
+
+            var again = new MultipartFormDataContent { { new ByteArrayContent(new byte[] { 9 }), "files", name + ".b" } };
+            Assert.False((await app.Http.PostAsync("/Nalozi/UploadFiles", again)).IsSuccessStatusCode);
             Assert.Equal(new byte[] { 4, 5 }, File.ReadAllBytes(Path.Combine("wwwroot", name + ".b")));
         }
 

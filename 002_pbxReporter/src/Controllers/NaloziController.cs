@@ -214,7 +214,7 @@ namespace pbxReporter.Controllers
                     // Iterate through all the cells in a row.
                     int brojac1 = 0;
                     dbFailuresRow ex = new dbFailuresRow();
-                    var cells = row.Elements<Cell>().ToList();
+                    var cells = Enumerable.Range(0, 13).Select(i => row.Elements<Cell>().FirstOrDefault(c => System.Text.RegularExpressions.Regex.Replace(c.CellReference, @"\d", "") == ((char)('A' + i)).ToString())).ToList();
                     ex.id = int.Parse( dajMicellText(cells[(brojac1 = 0)]));
                     ex.Status = dajMicellText(cells[(brojac1 = ++brojac1)]);
                     ex.FailureCode = int.Parse(dajMicellText(cells[(brojac1 = ++brojac1)]));
@@ -239,6 +239,7 @@ namespace pbxReporter.Controllers
         private string dajMicellText(Cell cc)
         {
            var retVAl = string.Empty;
+            if (cc == null) return retVAl;
             if (cc.DataType == null || cc.DataType == CellValues.Number)
             {
                 if (cc.CellValue != null)
@@ -252,7 +253,7 @@ namespace pbxReporter.Controllers
             }
             else if (cc.DataType == CellValues.InlineString)
             {
-                retVAl = cc.CellValue.InnerText;
+                retVAl = cc.InlineString.InnerText;
             }
             return retVAl;
         }
@@ -265,14 +266,14 @@ namespace pbxReporter.Controllers
             {
                 if (formFile.Length > 0)
                 {
-                    using (var stream = new FileStream(Path.Combine(Environment.CurrentDirectory, "wwwroot", Path.GetFileName(formFile.FileName)), FileMode.Create))
+                    using (var stream = new FileStream(Path.Combine(Environment.CurrentDirectory, "wwwroot", Path.GetFileName(formFile.FileName)), FileMode.CreateNew))
                     {
                         await formFile.CopyToAsync(stream);
                     }
                 }
             }
 
-            return Ok(new { count = files.Count, size, env = Environment.CurrentDirectory });
+            return Ok(new { count = files.Count, size });
         }
 
         public ActionResult ListaParametara()
@@ -378,9 +379,12 @@ namespace pbxReporter.Controllers
             }
             return retVal;
         }
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult ParamUpdateFromList(int id, string akcija)
         {
             var parametar = ccexchange.Parametri.Find(id);
+            if (parametar == null) return NotFound();
             parametar.Ts = DateTime.Now;
             parametar.UserId = UserId();
             switch (akcija)

@@ -53,12 +53,12 @@ namespace pbxReporter.Engines
             // zero.
             o.brojeva = nalog.Redovi.SelectMany(x => x.Celije).Where(x =>
             parametri.Where(s => s.TipNavigation.CodeName == "ColNumber")
-                .DefaultIfEmpty(new ParametriStavke { Vrijednost = "A" }).Select(f => f.Vrijednost).ToList().Contains(x.Colona)).Count();
+                .DefaultIfEmpty(new ParametriStavke { Vrijednost = "A" }).Select(f => f.Vrijednost.ToUpper()).ToList().Contains(x.Colona)).Count();
 
             o.brojevaIsrpvanih = nalog.Redovi.SelectMany(x => x.Celije).Where(x =>
             x.Status == "OK" &&
             parametri.Where(s => s.TipNavigation.CodeName == "ColNumber")
-                .Select(f => f.Vrijednost).ToList().Contains(x.Colona)).Count();
+                .Select(f => f.Vrijednost.ToUpper()).ToList().Contains(x.Colona)).Count();
 
             o.colIdPk = parametri.Where(x => x.TipNavigation.CodeName == "ColIdPk").Select(x => x.Vrijednost).FirstOrDefault();
             o.columnsNumber = string.Join(",", parametri.Where(x => x.TipNavigation.CodeName == "ColNumber").Select(x => x.Vrijednost).ToList());
@@ -71,7 +71,7 @@ namespace pbxReporter.Engines
             o.neispravnih = nalog.Redovi.SelectMany(x => x.Celije).Where(x =>
             x.Status != "OK" &&
             parametri.Where(s => s.TipNavigation.CodeName == "ColNumber")
-                .Select(f => f.Vrijednost).ToList().Contains(x.Colona)).Count();
+                .Select(f => f.Vrijednost.ToUpper()).ToList().Contains(x.Colona)).Count();
             o.redova = nalog.Redovi.Count();
             o.redovaBezKontakta = nalog.Redovi.Where(x => x.Status == "BADNUM").Count();
             o.redovaError = nalog.Redovi.Where(x => x.Status == "ERROR").Count();
@@ -169,7 +169,7 @@ namespace pbxReporter.Engines
             o += Environment.NewLine;
             List<Redovi> redovi = ccExchange.Redovi.Include(c => c.Celije).Where(x => x.NalogId == nalogId && x.Status == "OK").ToList();
             List<string> kolone = ccExchange.ParametriStavke.Where(x => x.Parametar.Nalozi.Where(n => n.Id == nalogId).Any() && x.TipNavigation.CodeName == "ColNumber").OrderBy(x => x.Rbr).Select(f => f.Vrijednost.ToUpper()).ToList();
-            List<string> kolonsES = ccExchange.ParametriStavke.Where(x => x.Parametar.Nalozi.Where(n => n.Id == nalogId).Any() && x.TipNavigation.CodeName == "ColOther").OrderBy(x => x.Rbr).Select(f => f.Vrijednost).ToList();
+            List<string> kolonsES = ccExchange.ParametriStavke.Where(x => x.Parametar.Nalozi.Where(n => n.Id == nalogId).Any() && x.TipNavigation.CodeName == "ColOther").OrderBy(x => x.Rbr).Select(f => f.Vrijednost.ToUpper()).ToList();
             string pkCol = ccExchange.ParametriStavke.Where(x => x.Parametar.Nalozi.Where(n => n.Id == nalogId).Any() && x.TipNavigation.CodeName == "ColIdPk").Select(f => f.Vrijednost.ToUpper()).FirstOrDefault();
 
             if (!kolonsES.Contains(pkCol)) kolonsES.Insert(0, pkCol);
@@ -201,8 +201,8 @@ namespace pbxReporter.Engines
 
             List<Redovi> redovi = ccExchange.Redovi.Include(c => c.Celije).Where(x => x.NalogId == nalogId && x.Status == "OK").ToList();
             List<string> kolone = ccExchange.ParametriStavke.Where(x => x.Parametar.Nalozi.Where(n => n.Id == nalogId).Any() && x.TipNavigation.CodeName == "ColNumber").OrderBy(x => x.Rbr).Select(f => f.Vrijednost.ToUpper()).ToList();
-            List<string> othersCol = ccExchange.ParametriStavke.Where(x => x.Parametar.Nalozi.Where(n => n.Id == nalogId).Any() && x.TipNavigation.CodeName == "ColOther").OrderBy(x => x.Rbr).Select(f => f.Vrijednost).ToList();
-            List<string> groupByCol = ccExchange.ParametriStavke.Where(x => x.Parametar.Nalozi.Where(n => n.Id == nalogId).Any() && x.TipNavigation.CodeName == "GroupByColumns").OrderBy(x => x.Rbr).Select(f => f.Vrijednost).ToList();
+            List<string> othersCol = ccExchange.ParametriStavke.Where(x => x.Parametar.Nalozi.Where(n => n.Id == nalogId).Any() && x.TipNavigation.CodeName == "ColOther").OrderBy(x => x.Rbr).Select(f => f.Vrijednost.ToUpper()).ToList();
+            List<string> groupByCol = ccExchange.ParametriStavke.Where(x => x.Parametar.Nalozi.Where(n => n.Id == nalogId).Any() && x.TipNavigation.CodeName == "GroupByColumns").OrderBy(x => x.Rbr).Select(f => f.Vrijednost.ToUpper()).ToList();
             string pkCol = ccExchange.ParametriStavke.Where(x => x.Parametar.Nalozi.Where(n => n.Id == nalogId).Any() && x.TipNavigation.CodeName == "ColIdPk").Select(f => f.Vrijednost.ToUpper()).FirstOrDefault();
             bool fillCsvHeader = bool.Parse(ccExchange.ParametriStavke.Where(x => x.Parametar.Nalozi.Where(n => n.Id == nalogId).Any() && x.TipNavigation.CodeName == "FillCsvHeader").Select(f => f.Vrijednost.ToUpper()).FirstOrDefault() ?? "false");
 
@@ -298,9 +298,9 @@ namespace pbxReporter.Engines
 
                         // This counts how many times the block of other columns repeats. With
                         // maxCol = 8, one group column and three other non-group columns, it is
-                        // (8-1-1)/3 = 2. A divisor of zero, meaning every other column is also a
-                        // group column, throws.
-                        for (int i = 0; i < ((maxCol - 1 - groupByCol.Count) / (othersCol.Count - groupByCol.Count)); i++)
+                        // (8-1-1)/3 = 2. When every other column is also a group column there is
+                        // no block, and the loop does not run.
+                        for (int i = 0; i < ((maxCol - 1 - groupByCol.Count) / Math.Max(1, othersCol.Count(x => !groupByCol.Contains(x)))); i++)
                         {
                             foreach (var otherCol in othersCol.Where(x => !groupByCol.Contains(x)).OrderBy(x => x))
                             {
@@ -773,10 +773,7 @@ namespace pbxReporter.Engines
 
                             try
                             {
-                                // pkKol.Contains does a substring test on the key column's name.
-                                // With pkKol "AB", cells in both column "A" and column "B" are
-                                // also kept.
-                                if (kolonsToSave.Contains(kolona) || kolonsOther.Contains(kolona) || pkKol.Contains(kolona) || groupByColumns.Contains(kolona) )
+                                if (kolonsToSave.Contains(kolona) || kolonsOther.Contains(kolona) || pkKol == kolona || groupByColumns.Contains(kolona) )
                                 {
                                     string celText = dajMicellText(c);
                                     if (!string.IsNullOrEmpty(celText))
@@ -945,7 +942,7 @@ namespace pbxReporter.Engines
                 }
                 else if (cc.DataType == CellValues.InlineString)
                 {
-                    o = cc.CellValue.InnerText;
+                    o = cc.InlineString.InnerText;
                 }
                 else
                 {
