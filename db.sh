@@ -12,5 +12,5 @@ CREATE DATABASE IF NOT EXISTS ccexchange CHARACTER SET utf8mb4;
 CREATE USER IF NOT EXISTS 'pbxreporter'@'localhost' IDENTIFIED BY 'pbxreporter';
 GRANT ALL PRIVILEGES ON ccexchange.* TO 'pbxreporter'@'localhost';
 SQL
-mariadb ccexchange < 002_pbxReporter/src/Data/CcExchange/ccexchange.sql
+mariadb ccexchange < pbxReporter/Data/CcExchange/ccexchange.sql
 mkdir -p /var/tmp/pbxReporter/xlsx # XlsxDirecotry of appsettings.json
