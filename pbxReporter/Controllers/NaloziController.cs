@@ -42,8 +42,7 @@ namespace pbxReporter.Controllers
         [HttpPost]
         public ActionResult ObrisNalog(int nalogId)
         {
-            PocoMsg retVal = new PocoMsg();
-            retVal = nalozi.ObrisiNalog(nalogId, UserId());
+            PocoMsg retVal = nalozi.ObrisiNalog(nalogId, UserId());
             return Json(retVal);
         }
         [HttpPost]
@@ -91,16 +90,15 @@ namespace pbxReporter.Controllers
         }
         public ActionResult NalogDetalji(int id)
         {
-            var udjeneUGrupu = nalozi.nalogDetalji(id);
+            var nalogDetalji = nalozi.nalogDetalji(id);
            
-            return View(udjeneUGrupu);
+            return View(nalogDetalji);
         }
         public IActionResult OrginalExcelZaNalog(int id)
         {
             var nalog = ccexchange.Nalozi.Find(id);
 
             IFileProvider provider = new PhysicalFileProvider(Configuration.GetValue<string>("XlsxDirecotry"));
-            IDirectoryContents contents = provider.GetDirectoryContents("");
             IFileInfo fileInfo = provider.GetFileInfo(nalog.FileName);
 
             return File(fileInfo.CreateReadStream(), "application/octet-stream", nalog.Fajala);
@@ -124,9 +122,9 @@ namespace pbxReporter.Controllers
             var fileName = "bads-"+Path.GetFileNameWithoutExtension(nalog.Fajala)+".csv";
             var listBadNumbers = nalozi.neispravniBrojevi(id);
             string csvString = nalozi.ListToStringNeispravniBrojevi(listBadNumbers);
-            var btye = System.Text.Encoding.UTF8.GetBytes(csvString);
+            var bytes = System.Text.Encoding.UTF8.GetBytes(csvString);
 
-            return File(btye,"text/csv", fileName);
+            return File(bytes,"text/csv", fileName);
 
         }
 
@@ -136,8 +134,8 @@ namespace pbxReporter.Controllers
             var nalog = ccexchange.Nalozi.Find(id);
             var fileName = Path.GetFileNameWithoutExtension(nalog.Fajala) + ".csv";
             var csvString = nalozi.csvData(id);
-            var btye = System.Text.Encoding.UTF8.GetBytes(csvString);
-            return File(btye, "text/csv", fileName);
+            var bytes = System.Text.Encoding.UTF8.GetBytes(csvString);
+            return File(bytes, "text/csv", fileName);
         }
 
         public IActionResult NeispravniRedovi(int id)
@@ -146,8 +144,8 @@ namespace pbxReporter.Controllers
             var nalog = ccexchange.Nalozi.Find(id);
             var fileName = "badRows-" + Path.GetFileNameWithoutExtension(nalog.Fajala) + ".csv";
             var csvString = nalozi.neispravniRedovi(id);
-            var btye = System.Text.Encoding.UTF8.GetBytes(csvString);
-            return File(btye, "text/csv", fileName);
+            var bytes = System.Text.Encoding.UTF8.GetBytes(csvString);
+            return File(bytes, "text/csv", fileName);
         }
 
 
@@ -177,7 +175,7 @@ namespace pbxReporter.Controllers
                 string sheetId = string.Empty;
                 try
                 {
-                    sheetId = (string)wbPart.Workbook.Descendants<Sheet>().First(s => (string)s.Name == "db").Id;
+                    sheetId = wbPart.Workbook.Descendants<Sheet>().First(s => s.Name == "db").Id;
                 }
                 catch (Exception ex)
                 {
@@ -185,8 +183,8 @@ namespace pbxReporter.Controllers
                 }
 
                 // Retrieve a reference to the "db" worksheet.
-                WorksheetPart wop = (WorksheetPart)wbPart.GetPartById(sheetId);
-                SheetData sd = wop.Worksheet.Elements<SheetData>().First();
+                WorksheetPart worksheetPart = (WorksheetPart)wbPart.GetPartById(sheetId);
+                SheetData sheetData = worksheetPart.Worksheet.Elements<SheetData>().First();
 
                 stringTable = wbPart.
                  GetPartsOfType<SharedStringTablePart>()
@@ -197,7 +195,7 @@ namespace pbxReporter.Controllers
                     throw new ArgumentException("stringTable mi je null nesto nije u redu sa excelom");
                 }
                 // Iterate through all Rows in the worksheet.
-                var rows = sd.Elements<Row>().ToList();
+                var rows = sheetData.Elements<Row>().ToList();
                 var brojac = 0;
                 foreach (Row row in rows)
                 {
@@ -207,28 +205,25 @@ namespace pbxReporter.Controllers
                         brojac++;
                         continue;
                     }
-                    var wop1 = (WorksheetPart)wbPart.GetPartById(sheetId);
-                    SheetData sd1 = wop1.Worksheet.Elements<SheetData>().First();
-                    List<Row> rows1 = sd1.Elements<Row>().ToList();
 
                     // Iterate through all the cells in a row.
                     int brojac1 = 0;
-                    dbFailuresRow ex = new dbFailuresRow();
+                    dbFailuresRow failuresRow = new dbFailuresRow();
                     var cells = Enumerable.Range(0, 13).Select(i => row.Elements<Cell>().FirstOrDefault(c => System.Text.RegularExpressions.Regex.Replace(c.CellReference, @"\d", "") == ((char)('A' + i)).ToString())).ToList();
-                    ex.id = int.Parse( dajMicellText(cells[(brojac1 = 0)]));
-                    ex.Status = dajMicellText(cells[(brojac1 = ++brojac1)]);
-                    ex.FailureCode = int.Parse(dajMicellText(cells[(brojac1 = ++brojac1)]));
-                    ex.FailureCause = dajMicellText(cells[(brojac1 = ++brojac1)]);
-                    ex.Napomena = dajMicellText(cells[(brojac1 = ++brojac1)]);
-                    ex.IS_ERROR = dajMicellText(cells[(brojac1 = ++brojac1)]) == "1" ? true : false;
-                    ex.KLINET_FIX = dajMicellText(cells[(brojac1 = ++brojac1)]);
-                    ex.KLINET_MOB = dajMicellText(cells[(brojac1 = ++brojac1)]);
-                    ex.ZIRATN_FIX = dajMicellText(cells[(brojac1 = ++brojac1)]);
-                    ex.ZIRANT_MOBILE = dajMicellText(cells[(brojac1 = ++brojac1)]);
-                    ex.SUDUZNIK_FIX = dajMicellText(cells[(brojac1 = ++brojac1)]);
-                    ex.SUDUZNIK_MOB = dajMicellText(cells[(brojac1 = ++brojac1)]);
-                    ex.IS_DEFAULT = dajMicellText(cells[(brojac1 = ++brojac1)])== "1" ? true : false;
-                    retVal.Add(ex);
+                    failuresRow.id = int.Parse( dajMicellText(cells[brojac1]));
+                    failuresRow.Status = dajMicellText(cells[++brojac1]);
+                    failuresRow.FailureCode = int.Parse(dajMicellText(cells[++brojac1]));
+                    failuresRow.FailureCause = dajMicellText(cells[++brojac1]);
+                    failuresRow.Napomena = dajMicellText(cells[++brojac1]);
+                    failuresRow.IS_ERROR = dajMicellText(cells[++brojac1]) == "1" ? true : false;
+                    failuresRow.KLINET_FIX = dajMicellText(cells[++brojac1]);
+                    failuresRow.KLINET_MOB = dajMicellText(cells[++brojac1]);
+                    failuresRow.ZIRATN_FIX = dajMicellText(cells[++brojac1]);
+                    failuresRow.ZIRANT_MOBILE = dajMicellText(cells[++brojac1]);
+                    failuresRow.SUDUZNIK_FIX = dajMicellText(cells[++brojac1]);
+                    failuresRow.SUDUZNIK_MOB = dajMicellText(cells[++brojac1]);
+                    failuresRow.IS_DEFAULT = dajMicellText(cells[++brojac1])== "1" ? true : false;
+                    retVal.Add(failuresRow);
                 }
 
 
@@ -238,24 +233,24 @@ namespace pbxReporter.Controllers
         }
         private string dajMicellText(Cell cc)
         {
-           var retVAl = string.Empty;
-            if (cc == null) return retVAl;
+           var retVal = string.Empty;
+            if (cc == null) return retVal;
             if (cc.DataType == null || cc.DataType == CellValues.Number)
             {
                 if (cc.CellValue != null)
                 {
-                    retVAl = cc.CellValue.InnerText;
+                    retVal = cc.CellValue.InnerText;
                 }
             }
             else if (cc.DataType == CellValues.SharedString)
             {
-                retVAl = stringTable.SharedStringTable.ElementAt(int.Parse(cc.CellValue.InnerText)).InnerText;
+                retVal = stringTable.SharedStringTable.ElementAt(int.Parse(cc.CellValue.InnerText)).InnerText;
             }
             else if (cc.DataType == CellValues.InlineString)
             {
-                retVAl = cc.InlineString.InnerText;
+                retVal = cc.InlineString.InnerText;
             }
-            return retVAl;
+            return retVal;
         }
         [HttpPost]
         public async Task<IActionResult> UploadFiles(List<IFormFile> files)
@@ -283,10 +278,10 @@ namespace pbxReporter.Controllers
         }
         public IActionResult NoviParametar()
         {
-            var Pod = new ParamDoc();
-            Pod.commandTip = "XLSXTOCSV";
+            var paramDoc = new ParamDoc();
+            paramDoc.commandTip = "XLSXTOCSV";
             ViewData["kolone"] = kolone();
-            return View("NoviParametar", Pod);
+            return View("NoviParametar", paramDoc);
         }
         [HttpPost]
         public IActionResult NoviParametar(ParamDoc model)
