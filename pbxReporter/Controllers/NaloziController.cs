@@ -210,19 +210,19 @@ namespace pbxReporter.Controllers
                     int brojac1 = 0;
                     dbFailuresRow failuresRow = new dbFailuresRow();
                     var cells = Enumerable.Range(0, 13).Select(i => row.Elements<Cell>().FirstOrDefault(c => System.Text.RegularExpressions.Regex.Replace(c.CellReference, @"\d", "") == ((char)('A' + i)).ToString())).ToList();
-                    failuresRow.id = int.Parse( dajMicellText(cells[brojac1]));
-                    failuresRow.Status = dajMicellText(cells[++brojac1]);
-                    failuresRow.FailureCode = int.Parse(dajMicellText(cells[++brojac1]));
-                    failuresRow.FailureCause = dajMicellText(cells[++brojac1]);
-                    failuresRow.Napomena = dajMicellText(cells[++brojac1]);
-                    failuresRow.IS_ERROR = dajMicellText(cells[++brojac1]) == "1" ? true : false;
-                    failuresRow.KLINET_FIX = dajMicellText(cells[++brojac1]);
-                    failuresRow.KLINET_MOB = dajMicellText(cells[++brojac1]);
-                    failuresRow.ZIRATN_FIX = dajMicellText(cells[++brojac1]);
-                    failuresRow.ZIRANT_MOBILE = dajMicellText(cells[++brojac1]);
-                    failuresRow.SUDUZNIK_FIX = dajMicellText(cells[++brojac1]);
-                    failuresRow.SUDUZNIK_MOB = dajMicellText(cells[++brojac1]);
-                    failuresRow.IS_DEFAULT = dajMicellText(cells[++brojac1])== "1" ? true : false;
+                    failuresRow.id = int.Parse( dajMiCellText(cells[brojac1]));
+                    failuresRow.Status = dajMiCellText(cells[++brojac1]);
+                    failuresRow.FailureCode = int.Parse(dajMiCellText(cells[++brojac1]));
+                    failuresRow.FailureCause = dajMiCellText(cells[++brojac1]);
+                    failuresRow.Napomena = dajMiCellText(cells[++brojac1]);
+                    failuresRow.IS_ERROR = dajMiCellText(cells[++brojac1]) == "1" ? true : false;
+                    failuresRow.KLINET_FIX = dajMiCellText(cells[++brojac1]);
+                    failuresRow.KLINET_MOB = dajMiCellText(cells[++brojac1]);
+                    failuresRow.ZIRATN_FIX = dajMiCellText(cells[++brojac1]);
+                    failuresRow.ZIRANT_MOBILE = dajMiCellText(cells[++brojac1]);
+                    failuresRow.SUDUZNIK_FIX = dajMiCellText(cells[++brojac1]);
+                    failuresRow.SUDUZNIK_MOB = dajMiCellText(cells[++brojac1]);
+                    failuresRow.IS_DEFAULT = dajMiCellText(cells[++brojac1])== "1" ? true : false;
                     retVal.Add(failuresRow);
                 }
 
@@ -231,7 +231,7 @@ namespace pbxReporter.Controllers
             }
             return Json(retVal);
         }
-        private string dajMicellText(Cell cc)
+        private string dajMiCellText(Cell cc)
         {
            var retVal = string.Empty;
             if (cc == null) return retVal;

@@ -22,9 +22,9 @@ namespace pbxReporter.Engines
         private IConfiguration Configuration { get; }
         private SharedStringTablePart stringTable;
 
-        public Nalozi(ccexchangeContext contex, IConfiguration _Configuration)
+        public Nalozi(ccexchangeContext context, IConfiguration _Configuration)
         {
-            this.ccExchange = contex;
+            this.ccExchange = context;
             this.Configuration = _Configuration;
         }
 
@@ -49,13 +49,13 @@ namespace pbxReporter.Engines
             List<ParametriStavke> parametri = ccExchange.ParametriStavke.Include(c => c.TipNavigation).Where(x => x.Parametar.Nalozi.Where(f => f.Id == id).Any()).ToList();
 
             // When the parameter has no ColNumber items, brojeva counts cells in column "A".
-            // brojevaIsrpvanih and neispravnih have no such default, so in that case they count
+            // brojevaIspravnih and neispravnih have no such default, so in that case they count
             // zero.
             o.brojeva = nalog.Redovi.SelectMany(x => x.Celije).Where(x =>
             parametri.Where(s => s.TipNavigation.CodeName == "ColNumber")
                 .DefaultIfEmpty(new ParametriStavke { Vrijednost = "A" }).Select(f => f.Vrijednost.ToUpper()).ToList().Contains(x.Colona)).Count();
 
-            o.brojevaIsrpvanih = nalog.Redovi.SelectMany(x => x.Celije).Where(x =>
+            o.brojevaIspravnih = nalog.Redovi.SelectMany(x => x.Celije).Where(x =>
             x.Status == "OK" &&
             parametri.Where(s => s.TipNavigation.CodeName == "ColNumber")
                 .Select(f => f.Vrijednost.ToUpper()).ToList().Contains(x.Colona)).Count();
@@ -99,13 +99,13 @@ namespace pbxReporter.Engines
             var pk = ccExchange.ParametriStavke.Where(x => x.Parametar.Nalozi.Where(n => n.Id == nalogId).Any() && x.TipNavigation.CodeName == "ColIdPk").Select(f => f.Vrijednost).FirstOrDefault();
             List<string> kolone = ccExchange.ParametriStavke.Where(x => x.Parametar.Nalozi.Where(n => n.Id == nalogId).Any() && x.TipNavigation.CodeName == "ColNumber").Select(f => f.Vrijednost).ToList();
 
-            List<MySqlParameter> paramanters = new List<MySqlParameter>() {
+            List<MySqlParameter> parameters = new List<MySqlParameter>() {
                      new MySqlParameter("@nalogId",nalogId)
                     ,new MySqlParameter("@pkKol", pk)
                 };
 
             for (int i = 0; i < kolone.Count; i++)
-                paramanters.Add(new MySqlParameter("@kol" + i, kolone[i]));
+                parameters.Add(new MySqlParameter("@kol" + i, kolone[i]));
 
             string query = @"select   redovi.rbr  
                                     ,cwn.colona ,cwn.vrijednost as broj  ,cpk.vrijednost as pk  ,cwn.id as id
@@ -115,7 +115,7 @@ namespace pbxReporter.Engines
                             left outer join celije cpk on redovi.id = cpk.redId and cpk.colona = @pkKol
                             where nalozi.id = @nalogId and cwn.colona in (" + string.Join(",", kolone.Select((k, i) => "@kol" + i)) + " )and cwn.status = 'BADNUM'";
 
-            o = ccExchange.NeispravniBrojevi.FromSqlRaw(query, paramanters.ToArray()).AsNoTracking().ToList();
+            o = ccExchange.NeispravniBrojevi.FromSqlRaw(query, parameters.ToArray()).AsNoTracking().ToList();
 
             return o;
         }
@@ -169,10 +169,10 @@ namespace pbxReporter.Engines
             o += Environment.NewLine;
             List<Redovi> redovi = ccExchange.Redovi.Include(c => c.Celije).Where(x => x.NalogId == nalogId && x.Status == "OK").ToList();
             List<string> kolone = ccExchange.ParametriStavke.Where(x => x.Parametar.Nalozi.Where(n => n.Id == nalogId).Any() && x.TipNavigation.CodeName == "ColNumber").OrderBy(x => x.Rbr).Select(f => f.Vrijednost.ToUpper()).ToList();
-            List<string> kolonsES = ccExchange.ParametriStavke.Where(x => x.Parametar.Nalozi.Where(n => n.Id == nalogId).Any() && x.TipNavigation.CodeName == "ColOther").OrderBy(x => x.Rbr).Select(f => f.Vrijednost.ToUpper()).ToList();
+            List<string> othersCol = ccExchange.ParametriStavke.Where(x => x.Parametar.Nalozi.Where(n => n.Id == nalogId).Any() && x.TipNavigation.CodeName == "ColOther").OrderBy(x => x.Rbr).Select(f => f.Vrijednost.ToUpper()).ToList();
             string pkCol = ccExchange.ParametriStavke.Where(x => x.Parametar.Nalozi.Where(n => n.Id == nalogId).Any() && x.TipNavigation.CodeName == "ColIdPk").Select(f => f.Vrijednost.ToUpper()).FirstOrDefault();
 
-            if (!kolonsES.Contains(pkCol)) kolonsES.Insert(0, pkCol);
+            if (!othersCol.Contains(pkCol)) othersCol.Insert(0, pkCol);
 
             foreach (var row in redovi.OrderBy(x => x.Rbr))
             {
@@ -181,7 +181,7 @@ namespace pbxReporter.Engines
 
                 string telNumber = @"""" + string.Join("-", parts.Where(s => !string.IsNullOrEmpty(s))) + @"""";
 
-                foreach (var kol in kolonsES) telNumber += @",""" + (row.Celije.Where(x => x.Colona == kol).Select(f => f.Vrijednost).FirstOrDefault() ?? string.Empty) + @"""";
+                foreach (var kol in othersCol) telNumber += @",""" + (row.Celije.Where(x => x.Colona == kol).Select(f => f.Vrijednost).FirstOrDefault() ?? string.Empty) + @"""";
 
 
                 o += telNumber + Environment.NewLine;
@@ -251,11 +251,11 @@ namespace pbxReporter.Engines
                     c29 = x.Celije.Where(f => f.Colona == groupByCol.ElementAtOrDefault(29)).Select(f => f.Vrijednost).FirstOrDefault(),
                 });
 
-                var u = groupRows.Select(f => new { celije = f.SelectMany(x => x.Celije).ToList() }).ToList();
+                var grupe = groupRows.Select(f => new { celije = f.SelectMany(x => x.Celije).ToList() }).ToList();
 
                 List<List<string>> csvRows = new List<List<string>>();
 
-                foreach (var row in u)
+                foreach (var row in grupe)
                 {
                     List<string> newRow = new List<string>();
                     List<string> parts = new List<string>();
@@ -270,8 +270,8 @@ namespace pbxReporter.Engines
                     // Non-group columns of every row in the group are appended in row order and
                     // then by column name. A group of three rows therefore repeats that block up
                     // to three times.
-                    foreach (var aaa in row.celije.Where(x => othersCol.Contains(x.Colona) && !groupByCol.Contains(x.Colona)).OrderBy(x => x.Red.Rbr).ThenBy(x => x.Colona).ToList())
-                        newRow.Add(aaa.Vrijednost ?? string.Empty);
+                    foreach (var celija in row.celije.Where(x => othersCol.Contains(x.Colona) && !groupByCol.Contains(x.Colona)).OrderBy(x => x.Red.Rbr).ThenBy(x => x.Colona).ToList())
+                        newRow.Add(celija.Vrijednost ?? string.Empty);
 
                     csvRows.Add(newRow);
                 }
@@ -288,13 +288,13 @@ namespace pbxReporter.Engines
                 {
                     // This looks at all rows of the order, skipped ones included, so a header row
                     // marked SKIPED is found.
-                    Redovi f = ccExchange.Redovi.Include(c => c.Celije).Where(x => x.NalogId == nalogId).OrderBy(x => x.Rbr).Take(1).FirstOrDefault();
+                    Redovi headerRow = ccExchange.Redovi.Include(c => c.Celije).Where(x => x.NalogId == nalogId).OrderBy(x => x.Rbr).Take(1).FirstOrDefault();
                     List<string> header = new List<string>();
-                    if (f != null)
+                    if (headerRow != null)
                     {
                         header.Add("TelNumber");
 
-                        foreach (string grupCol in groupByCol) header.Add(f.Celije.Where(x => x.Colona == grupCol).Select(x => x.Vrijednost).FirstOrDefault());
+                        foreach (string grupCol in groupByCol) header.Add(headerRow.Celije.Where(x => x.Colona == grupCol).Select(x => x.Vrijednost).FirstOrDefault());
 
                         // This counts how many times the block of other columns repeats. With
                         // maxCol = 8, one group column and three other non-group columns, it is
@@ -307,8 +307,8 @@ namespace pbxReporter.Engines
                                 // Header names come from the first stored row of the order, which
                                 // is usually the sheet's own header row, in the column order of
                                 // the blocks above. Repeated blocks get a suffix, as in "Name 1".
-                                var hh = f.Celije.Where(x => x.Colona == otherCol).Select(x => x.Vrijednost).FirstOrDefault() + (i == 0 ? "" : " " + i);
-                                header.Add(hh);
+                                var headerName = headerRow.Celije.Where(x => x.Colona == otherCol).Select(x => x.Vrijednost).FirstOrDefault() + (i == 0 ? "" : " " + i);
+                                header.Add(headerName);
                             }
                         }
 
@@ -334,14 +334,14 @@ namespace pbxReporter.Engines
             {
                 if (fillCsvHeader)
                 {
-                    Redovi f = ccExchange.Redovi.Include(c => c.Celije).Where(x => x.NalogId == nalogId).OrderBy(x => x.Rbr).Take(1).FirstOrDefault();
+                    Redovi headerRow = ccExchange.Redovi.Include(c => c.Celije).Where(x => x.NalogId == nalogId).OrderBy(x => x.Rbr).Take(1).FirstOrDefault();
 
-                    if (f != null)
+                    if (headerRow != null)
                     {
                         o += @"""TelNumber""";
 
                         foreach (var otherCol in othersCol)
-                            o += @",""" + f.Celije.Where(x => x.Colona == otherCol).Select(x => x.Vrijednost).FirstOrDefault() + @"""";
+                            o += @",""" + headerRow.Celije.Where(x => x.Colona == otherCol).Select(x => x.Vrijednost).FirstOrDefault() + @"""";
 
                         o += Environment.NewLine;
                     }
@@ -461,23 +461,23 @@ namespace pbxReporter.Engines
                 i++;
             }
 
-            ParametriStavke stavkaSheetNAme = new ParametriStavke()
+            ParametriStavke stavkaSheetName = new ParametriStavke()
             {
                 ParametarId = noviParametar.Id
                 ,Tip = paramTip.Where(x => x.CodeName == "sheetName").Select(x => x.Id).FirstOrDefault()
                 ,Vrijednost = paramDoc.sheetName
             };
-            parametriStavkes.Add(stavkaSheetNAme);
+            parametriStavkes.Add(stavkaSheetName);
 
-            ParametriStavke stavkaCsvHeadar = new ParametriStavke()
+            ParametriStavke stavkaCsvHeader = new ParametriStavke()
             {
                 ParametarId = noviParametar.Id
                 ,
                 Tip = paramTip.Where(x => x.CodeName == "FillCsvHeader").Select(x => x.Id).FirstOrDefault()
                 ,
-                Vrijednost = paramDoc.fillCsvHeadar.ToString()
+                Vrijednost = paramDoc.fillCsvHeader.ToString()
             };
-            parametriStavkes.Add(stavkaCsvHeadar);
+            parametriStavkes.Add(stavkaCsvHeader);
 
             ParametriStavke stavkaIdCol = new ParametriStavke()
             {
@@ -520,18 +520,18 @@ namespace pbxReporter.Engines
             nalog.User = userId;
             // The upload is stored under a new GUID name. The original name is kept only in
             // Fajala, so two uploads of the same file cannot collide.
-            string newFIleName = String.Format("{0}.xlsx", Guid.NewGuid());
+            string newFileName = String.Format("{0}.xlsx", Guid.NewGuid());
             nalog.Naziv = Naziv;
             nalog.Stauts = "NEW";
             nalog.Fajala = fajla.FileName;
-            nalog.FileName = newFIleName;
+            nalog.FileName = newFileName;
             nalog.Ts = DateTime.Now;
             ccExchange.Nalozi.Add(nalog);
             ccExchange.SaveChanges();
 
             o.id = nalog.Id;
 
-            Data.CcExchange.NaloziLog crateLog = new Data.CcExchange.NaloziLog()
+            Data.CcExchange.NaloziLog createLog = new Data.CcExchange.NaloziLog()
             {
                 NalogId = nalog.Id
                 ,IsError = false
@@ -539,29 +539,29 @@ namespace pbxReporter.Engines
                 ,UserId = userId
                 ,Ts = DateTime.Now
             };
-            ccExchange.NaloziLog.Add(crateLog);
+            ccExchange.NaloziLog.Add(createLog);
             ccExchange.SaveChanges();
 
 
-            var fajlaArtad = saveFile(fajla, folder, newFIleName, nalog.Id);
+            var spasenaFajla = saveFile(fajla, folder, newFileName, nalog.Id);
 
-            Data.CcExchange.NaloziLog logSaveFIle = new Data.CcExchange.NaloziLog()
+            Data.CcExchange.NaloziLog logSaveFile = new Data.CcExchange.NaloziLog()
             {
                 NalogId = nalog.Id,
                 UserId = userId,
-                Opis = fajlaArtad.msg,
-                IsError = !fajlaArtad.valid,
+                Opis = spasenaFajla.msg,
+                IsError = !spasenaFajla.valid,
                 Ts = DateTime.Now
             };
-            ccExchange.NaloziLog.Add(logSaveFIle);
+            ccExchange.NaloziLog.Add(logSaveFile);
             ccExchange.SaveChanges();
 
-            if (!fajlaArtad.valid)
+            if (!spasenaFajla.valid)
             {
                 nalog.Stauts = "ERROR-SAVE";
                 ccExchange.Nalozi.Update(nalog);
                 ccExchange.SaveChanges();
-                o.msg = fajlaArtad.msg;
+                o.msg = spasenaFajla.msg;
                 return o;
             }
 
@@ -573,7 +573,7 @@ namespace pbxReporter.Engines
             ccExchange.Database.ExecuteSqlRaw("SET autocommit=0;");
 
             ccExchange.SaveChanges();
-            var ff = obradiDatoteku(folder, newFIleName, nalog.Id);
+            var obrada = obradiDatoteku(folder, newFileName, nalog.Id);
 
             ccExchange.Database.ExecuteSqlRaw("SET unique_checks = 1;");
             ccExchange.Database.ExecuteSqlRaw("SET foreign_key_checks=1;");
@@ -590,19 +590,19 @@ namespace pbxReporter.Engines
             {
                 NalogId = nalog.Id,
                 UserId = userId,
-                Opis = ff.msg,
-                IsError = !ff.valid,
+                Opis = obrada.msg,
+                IsError = !obrada.valid,
                 Ts = DateTime.Now,
             };
             ccExchange.NaloziLog.Add(logKreacijeRedova);
             ccExchange.SaveChanges();
 
-            if (!ff.valid)
+            if (!obrada.valid)
             {
                 nalog.Stauts = "ERROR-KONVERT";
                 ccExchange.Nalozi.Update(nalog);
                 ccExchange.SaveChanges();
-                o.msg = ff.msg;
+                o.msg = obrada.msg;
                 return o;
             }
 
@@ -724,15 +724,15 @@ namespace pbxReporter.Engines
                         return o;
                     }
 
-                    var uu = theSheet.Id;
+                    var sheetId = theSheet.Id;
 
-                    if (string.IsNullOrEmpty(uu))
+                    if (string.IsNullOrEmpty(sheetId))
                     {
                         o.msg = "U excelu nisam našao stranicu pod imenom: " + sheetName;
                         return o;
                     }
 
-                    WorksheetPart worksheetPart = (WorksheetPart)workbookPart.GetPartById(uu);
+                    WorksheetPart worksheetPart = (WorksheetPart)workbookPart.GetPartById(sheetId);
                     SheetData sheetData = worksheetPart.Worksheet.Elements<SheetData>().First();
 
                     stringTable = workbookPart.GetPartsOfType<SharedStringTablePart>().FirstOrDefault();
@@ -744,7 +744,7 @@ namespace pbxReporter.Engines
 
                     var rows = sheetData.Elements<Row>().ToList();
                     int unijetRedova = 0;
-                    int saveOdrede = 1000;
+                    int saveSvakih = 1000;
                     foreach (Row r in rows)
                     {
                         Redovi red = new Redovi();
@@ -775,7 +775,7 @@ namespace pbxReporter.Engines
                             {
                                 if (kolonsToSave.Contains(kolona) || kolonsOther.Contains(kolona) || pkKol == kolona || groupByColumns.Contains(kolona) )
                                 {
-                                    string celText = dajMicellText(c);
+                                    string celText = dajMiCellText(c);
                                     if (!string.IsNullOrEmpty(celText))
                                     {
                                         imaElemenata = true;
@@ -788,7 +788,7 @@ namespace pbxReporter.Engines
                                             // Only the phone columns are validated. Their stored
                                             // value is the normalised number when it passes,
                                             // otherwise the original text with status BADNUM.
-                                            if (!parseThelephoneNumber(ref celText))
+                                            if (!parseTelephoneNumber(ref celText))
                                             {
                                                 celija.Status = "BADNUM";
                                             }
@@ -842,7 +842,7 @@ namespace pbxReporter.Engines
                             // recreated. This stops the change tracker growing with the whole
                             // sheet. After this point the field refers to a fresh context, and
                             // NoviNalog continues with that one.
-                            if (unijetRedova % saveOdrede == 0)
+                            if (unijetRedova % saveSvakih == 0)
                             {
 
                                 ccExchange.SaveChanges();
@@ -879,7 +879,7 @@ namespace pbxReporter.Engines
             return Regex.Replace(cell.CellReference, @"\d", "").ToUpper();
         }
 
-        private string dajMicellText(Cell cc)
+        private string dajMiCellText(Cell cc)
         {
 
             string o = string.Empty;
@@ -915,7 +915,7 @@ namespace pbxReporter.Engines
                     decimal number;
 
                     // If the parse fails, the raw text is returned. The ".00" that a successful
-                    // parse adds is stripped again by parseThelephoneNumber for phone columns.
+                    // parse adds is stripped again by parseTelephoneNumber for phone columns.
                     if (decimal.TryParse(cc.CellValue.InnerText, System.Globalization.NumberStyles.Any, new System.Globalization.NumberFormatInfo() { NumberDecimalSeparator = "." }, out number))
                     {
                         return number.ToString("0.00").Replace(",", ".");
@@ -987,7 +987,7 @@ namespace pbxReporter.Engines
         /// jesamLiPhone, and phone is changed only in that case. When it returns false, the caller
         /// keeps the text as it was and marks the cell BADNUM.
         /// </summary>
-        private bool parseThelephoneNumber(ref string phone)
+        private bool parseTelephoneNumber(ref string phone)
         {
             // The tries run in a fixed order: the value as it is, then with "0" in front, then
             // with "00" in front. The first one that passes wins and is written back through the
@@ -1008,7 +1008,7 @@ namespace pbxReporter.Engines
             }
 
             string broj = string.Empty;
-            // A numeric cell comes as "61234567.00" (see dajMicellText): the ".00" goes before the
+            // A numeric cell comes as "61234567.00" (see dajMiCellText): the ".00" goes before the
             // digits are taken, so that the prefixes below can restore the lost leading 0.
             string cifre = Regex.Replace(phone, @"^(\d+)\.00$", "$1");
 

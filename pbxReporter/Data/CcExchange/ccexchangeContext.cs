@@ -49,7 +49,7 @@ namespace pbxReporter.Data.CcExchange
                 // Reads the "ccExchange" connection string. The timeout is in seconds (1000 s,
                 // about 16.7 minutes), which gives large imports room to finish before the command
                 // is abandoned.
-                optionsBuilder.UseMySql(Configuration.GetConnectionString("ccExchange"), ServerVersion.AutoDetect(Configuration.GetConnectionString("ccExchange")), sex => sex.CommandTimeout(1000));
+                optionsBuilder.UseMySql(Configuration.GetConnectionString("ccExchange"), ServerVersion.AutoDetect(Configuration.GetConnectionString("ccExchange")), mySqlOptions => mySqlOptions.CommandTimeout(1000));
             }
         }
 
