@@ -29,7 +29,7 @@ namespace pbxReporter.Models
         public int redovaBezKontakta { get; set; }
         public int redovaError { get; set; }
         public int brojeva { get; set; }
-        public int brojevaIsrpvanih { get; set; }
+        public int brojevaIspravnih { get; set; }
         public int neispravnih { get; set; }
         public List<Data.CcExchange.NaloziLog> naloziLogs { get; set; }
     }

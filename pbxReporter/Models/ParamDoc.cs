@@ -20,6 +20,6 @@ namespace pbxReporter.Models
         public string columnsOther { get; set; }
         public string groupByColumns { get; set; }
         public int rowsToSkip { get; set; }
-        public bool fillCsvHeadar { get; set; }
+        public bool fillCsvHeader { get; set; }
     }
 }

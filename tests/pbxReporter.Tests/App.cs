@@ -50,7 +50,7 @@ namespace pbxReporter.Tests
         {
             string name = Unique();
             var r = await Post("/Nalozi/NoviParametar", ("naziv", name), ("sheetName", sheet), ("colIdPk", "A"), ("columnsNumber", numbers),
-                ("columnsOther", others), ("groupByColumns", groupBy), ("rowsToSkip", skip.ToString()), ("fillCsvHeadar", header.ToString()));
+                ("columnsOther", others), ("groupByColumns", groupBy), ("rowsToSkip", skip.ToString()), ("fillCsvHeader", header.ToString()));
             Assert.Equal(HttpStatusCode.Redirect, r.StatusCode);
             return Db(c => c.Parametri.Single(p => p.Naziv == name).Id);
         }
