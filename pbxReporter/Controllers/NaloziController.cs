@@ -209,7 +209,7 @@ namespace pbxReporter.Controllers
                     // Iterate through all the cells in a row.
                     int brojac1 = 0;
                     dbFailuresRow failuresRow = new dbFailuresRow();
-                    var cells = Enumerable.Range(0, 13).Select(i => row.Elements<Cell>().FirstOrDefault(c => System.Text.RegularExpressions.Regex.Replace(c.CellReference, @"\d", "") == ((char)('A' + i)).ToString())).ToList();
+                    var cells = Enumerable.Range(0, 13).Select(i => row.Elements<Cell>().FirstOrDefault(c => nalozi.CellColumnName(c) == ((char)('A' + i)).ToString())).ToList();
                     failuresRow.id = int.Parse( dajMiCellText(cells[brojac1]));
                     failuresRow.Status = dajMiCellText(cells[++brojac1]);
                     failuresRow.FailureCode = int.Parse(dajMiCellText(cells[++brojac1]));

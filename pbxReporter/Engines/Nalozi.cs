@@ -265,7 +265,7 @@ namespace pbxReporter.Engines
                     if (parts.Count == 0) continue;
                     newRow.Add(string.Join("-", parts.Where(s => !string.IsNullOrEmpty(s))));
 
-                    foreach (var kol in groupByCol) newRow.Add(row.celije.Where(x => x.Colona == kol.ToUpper()).Select(f => f.Vrijednost).FirstOrDefault() ?? string.Empty);
+                    foreach (var kol in groupByCol) newRow.Add(row.celije.Where(x => x.Colona == kol).Select(f => f.Vrijednost).FirstOrDefault() ?? string.Empty);
 
                     // Non-group columns of every row in the group are appended in row order and
                     // then by column name. A group of three rows therefore repeats that block up
@@ -300,9 +300,10 @@ namespace pbxReporter.Engines
                         // maxCol = 8, one group column and three other non-group columns, it is
                         // (8-1-1)/3 = 2. When every other column is also a group column there is
                         // no block, and the loop does not run.
-                        for (int i = 0; i < ((maxCol - 1 - groupByCol.Count) / Math.Max(1, othersCol.Count(x => !groupByCol.Contains(x)))); i++)
+                        List<string> blockCols = othersCol.Where(x => !groupByCol.Contains(x)).OrderBy(x => x).ToList();
+                        for (int i = 0; i < ((maxCol - 1 - groupByCol.Count) / Math.Max(1, blockCols.Count)); i++)
                         {
-                            foreach (var otherCol in othersCol.Where(x => !groupByCol.Contains(x)).OrderBy(x => x))
+                            foreach (var otherCol in blockCols)
                             {
                                 // Header names come from the first stored row of the order, which
                                 // is usually the sheet's own header row, in the column order of
@@ -873,7 +874,7 @@ namespace pbxReporter.Engines
         /// Strips the digits from a reference such as "AB12" and upper-cases the rest, giving "AB".
         /// Column parameters are compared against this upper-case form.
         /// </summary>
-        private string CellColumnName(Cell cell)
+        public string CellColumnName(Cell cell)
         {
             // Given a cell name, parses the specified cell to get the column name.
             return Regex.Replace(cell.CellReference, @"\d", "").ToUpper();
